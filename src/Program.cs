@@ -404,9 +404,9 @@ namespace ENG_Builder
                 {
                     // cut filename 
                     string fileName = sourceFiles[i];
-                    // Only the name after the last backslash is kept, so the stored name has no
+                    // Only the name after the last directory separator is kept, so the stored name has no
                     // folder part.
-                    string efcContentFile = fileName.Substring(fileName.LastIndexOf('\\') + 1);
+                    string efcContentFile = fileName.Substring(fileName.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                     string extension = "";
                     // A dot at position 0 or no dot at all leaves the extension empty. Matching is
                     // case-sensitive, so "TXT" and "txt" need separate lines.
@@ -547,7 +547,7 @@ namespace ENG_Builder
             {
                 // The abstract is written before any file is renamed, so that a failure here
                 // leaves the source files untouched.
-                System.IO.File.WriteAllText(wdFolder + "\\" + fileName2 + "001", writeData);
+                System.IO.File.WriteAllText(wdFolder + Path.DirectorySeparatorChar + fileName2 + "001", writeData);
             }
             catch (Exception e)
             {
@@ -564,7 +564,7 @@ namespace ENG_Builder
                 {
                     // Files are renamed in the same order as their EFC segments, so each file's
                     // suffix equals the sequence number in its segment.
-                    File.Move(sourceFiles[i], wdFolder + "\\" + fileName2 + String.Format("{0:000}", i + 2));
+                    File.Move(sourceFiles[i], wdFolder + Path.DirectorySeparatorChar + fileName2 + String.Format("{0:000}", i + 2));
                 }
             }
             catch (Exception e)
@@ -575,7 +575,7 @@ namespace ENG_Builder
                 {
                     // Only the abstract is removed on failure. Files renamed before the error keep
                     // their new names.
-                    File.Delete(wdFolder + "\\" + fileName2 + "001");
+                    File.Delete(wdFolder + Path.DirectorySeparatorChar + fileName2 + "001");
                 }
                 catch { /* be quiet */ }
                 sendEmailIfWanted(true);
