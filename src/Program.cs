@@ -26,7 +26,7 @@ namespace ENG_Builder
                                     "Check the official VDA documentation if you are not so common with this document." + "\n" +
                                     "Additional informations could be found in the SRS located in the documentation folder." + "\n" + "\n" +
                                     "Mandatory config files are defined be this command line swtiches:" + "\n" +
-                                    "/WD::Full_Path_To_Current_Working_Directory (containing files for transmission)" + "\n" +
+                                    "/WD:Full_Path_To_Current_Working_Directory (containing files for transmission)" + "\n" +
                                     "/UNB:Full_Path_To_UNB_Config_file " + "\n" +
                                     "/UNH:Full_Path_To_UNH_Config_file " + "\n" +
                                     "/MID:Full_Path_To_MID_Config_file " + "\n" +

@@ -28,14 +28,14 @@ namespace ENG_Builder
             try
             {
                 string tmp = System.IO.File.ReadAllText(fileName);
-                // Splitting on '\n' alone leaves a trailing '\r' on lines from CRLF files. That
-                // '\r' then ends up in the last element that getElement takes from the line.
+                // Splitting on '\n' leaves a trailing '\r' on lines from CRLF files; it is trimmed
+                // below, so a CRLF file gives the same line as the same file with LF ends.
                 string[] splitParamsUnb = tmp.Split('\n');
                 foreach (string line in splitParamsUnb)
                 {
                     if (line.StartsWith("#") == false)
                     {
-                        configLine = line;
+                        configLine = line.TrimEnd('\r');
                         return true;
                     }
                 }
