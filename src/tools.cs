@@ -58,9 +58,9 @@ namespace ENG_Builder
             try
             {
                 string tmp = System.IO.File.ReadAllText(fileName);
-                // Splitting on Environment.NewLine with RemoveEmptyEntries drops blank lines, so
-                // each entry is a real config line.
-                string[] splitParamsUnb = tmp.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+                // Splitting on CRLF and LF with RemoveEmptyEntries drops blank lines and keeps no '\r',
+                // so each entry is a real config line whichever line ends the file has.
+                string[] splitParamsUnb = tmp.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (string line in splitParamsUnb)
                 {
                     if (line.StartsWith("#") == false)

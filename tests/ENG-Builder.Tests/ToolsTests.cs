@@ -43,12 +43,14 @@ namespace ENG_Builder.Tests
         }
 
         [Fact]
-        public void CollectionLoaderSkipsCommentsAndBlankLines()
+        public void CollectionLoaderSkipsCommentsAndBlankLinesAndReadsCrlfAsLf()
         {
-            ArrayList lines = new ArrayList();
-            string nl = Environment.NewLine;
-            Assert.True(Tools.loadConfigCollectionFromConfigFile(configFile("# EFC" + nl + "txt+A" + nl + nl + "*+B" + nl), ref lines));
-            Assert.Equal(new[] { "txt+A", "*+B" }, lines.ToArray());
+            foreach (string nl in new[] { "\n", "\r\n" })
+            {
+                ArrayList lines = new ArrayList();
+                Assert.True(Tools.loadConfigCollectionFromConfigFile(configFile("# EFC" + nl + "txt+A" + nl + nl + "*+B" + nl), ref lines));
+                Assert.Equal(new[] { "txt+A", "*+B" }, lines.ToArray());
+            }
         }
 
         [Fact]
