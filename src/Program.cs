@@ -199,7 +199,7 @@ namespace ENG_Builder
                 if ((param.ToUpper().StartsWith("/MAIL:")))
                 {
                     // handle parameters in the form of
-                    // ~Server~User~Password~From~To~Subject~Body
+                    // Server~User~Password~From~To~Subject~Body
                     string[] strSplit = param.Substring(6).Split('~');
                     if ((strSplit != null) && (strSplit.Length == 7))
                     {

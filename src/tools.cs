@@ -179,11 +179,11 @@ namespace ENG_Builder
             // is reached. The caller catches that.
             System.Net.Mail.MailAddress from = new System.Net.Mail.MailAddress(fromAddress);
             System.Net.Mail.MailAddress to = new System.Net.Mail.MailAddress(toAddress);
-            System.Net.Mail.MailMessage message = new System.Net.Mail.MailMessage(from, to);
+            using System.Net.Mail.MailMessage message = new System.Net.Mail.MailMessage(from, to);
 
             message.Subject = subject;
             message.Body = body;
-            System.Net.Mail.SmtpClient client = new System.Net.Mail.SmtpClient(server);
+            using System.Net.Mail.SmtpClient client = new System.Net.Mail.SmtpClient(server);
             // Credentials are always set, including when user and password are empty strings from
             // the /mail switch.
             client.Credentials = new System.Net.NetworkCredential(user, passwd);
