@@ -27,11 +27,10 @@ namespace ENG_Builder
         {
             try
             {
-                string tmp = System.IO.File.ReadAllText(fileName);
                 // Splitting on '\n' leaves a trailing '\r' on lines from CRLF files; it is trimmed
                 // below, so a CRLF file gives the same line as the same file with LF ends.
-                string[] splitParamsUnb = tmp.Split('\n');
-                foreach (string line in splitParamsUnb)
+                string[] lines = System.IO.File.ReadAllText(fileName).Split('\n');
+                foreach (string line in lines)
                 {
                     if (line.StartsWith("#") == false)
                     {
@@ -57,11 +56,10 @@ namespace ENG_Builder
         {
             try
             {
-                string tmp = System.IO.File.ReadAllText(fileName);
                 // Splitting on CRLF and LF with RemoveEmptyEntries drops blank lines and keeps no '\r',
                 // so each entry is a real config line whichever line ends the file has.
-                string[] splitParamsUnb = tmp.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
-                foreach (string line in splitParamsUnb)
+                string[] lines = System.IO.File.ReadAllText(fileName).Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+                foreach (string line in lines)
                 {
                     if (line.StartsWith("#") == false)
                     {
