@@ -97,41 +97,41 @@ namespace ENG_Builder
 
             try
             {
-                int i = 0;
+                int position = 0;
                 // The walk counts '+' signs from the start of the line. Index 1 starts at position
                 // 0, and so does any index of 0 or below, so both return the first element.
-                int ii = elementIndex - 1;
+                int plusSignsToSkip = elementIndex - 1;
                 if (elementIndex > 0)
                 {
                     // When the index is past the last '+', Substring eventually throws and the
                     // catch below turns the result into an empty string.
-                    while (ii > 0)
+                    while (plusSignsToSkip > 0)
                     {
-                        if (configLine.Substring(i, 1).CompareTo("+") == 0)
+                        if (configLine.Substring(position, 1).CompareTo("+") == 0)
                         {
-                            i++;
-                            ii--;
-                            if (ii == 0)
+                            position++;
+                            plusSignsToSkip--;
+                            if (plusSignsToSkip == 0)
                             {
                                 break;
                             }
                         }
                         else
                         {
-                            i++;
+                            position++;
                         }
                     }
                 }
 
                 // The element runs to the next '+' or to the end of the line. Example: for
                 // "AB+C+DE", index 2 gives "C" and index 3 gives "DE".
-                if (configLine.IndexOf('+', i) >= 0)
+                if (configLine.IndexOf('+', position) >= 0)
                 {
-                    elementText = configLine.Substring(i, configLine.IndexOf('+', i) - i);
+                    elementText = configLine.Substring(position, configLine.IndexOf('+', position) - position);
                 }
                 else
                 {
-                    elementText = configLine.Substring(i);
+                    elementText = configLine.Substring(position);
                 }
             }
             catch
