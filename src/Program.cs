@@ -200,20 +200,20 @@ namespace ENG_Builder
                 {
                     // handle parameters in the form of
                     // Server~User~Password~From~To~Subject~Body
-                    string[] strSplit = param.Substring(6).Split('~');
-                    if ((strSplit != null) && (strSplit.Length == 7))
+                    string[] mailFields = param.Substring(6).Split('~');
+                    if ((mailFields != null) && (mailFields.Length == 7))
                     {
                         try
                         {
-                            emailServer = strSplit[0].ToString();
-                            emailUser = strSplit[1].ToString();
-                            emailPasswd = strSplit[2].ToString();
-                            emailFrom = strSplit[3].ToString();
-                            emailTo = strSplit[4].ToString();
+                            emailServer = mailFields[0];
+                            emailUser = mailFields[1];
+                            emailPasswd = mailFields[2];
+                            emailFrom = mailFields[3];
+                            emailTo = mailFields[4];
                             // Quotes are stripped from subject and body so that values quoted on
                             // the command line arrive without them.
-                            emailSubject = strSplit[5].ToString().Replace("\"", "");
-                            emailBody = strSplit[6].ToString().Replace("\"", "");
+                            emailSubject = mailFields[5].Replace("\"", "");
+                            emailBody = mailFields[6].Replace("\"", "");
                             sendEmail = true;
                         }
                         catch (Exception e)
