@@ -523,31 +523,31 @@ namespace ENG_Builder
             string writeData = "";
             // Segments are joined with no line breaks; each segment already ends with the "'"
             // terminator.
-            foreach (string tmp in resultData)
+            foreach (string segment in resultData)
             {
-                writeData += tmp;
+                writeData += segment;
             }
 
             // create the filename
-            string fileName2 = "ENG" + documentNumber;
+            string baseFileName = "ENG" + documentNumber;
             // The receiver is already exactly five characters, so neither branch changes its
             // length. Any spaces from padding stay in the file name.
             if (documentReceiver.Length > 5)
             {
-                fileName2 = fileName2 + documentReceiver.Substring(0, 5);
+                baseFileName = baseFileName + documentReceiver.Substring(0, 5);
             }
             else
             {
-                fileName2 = fileName2 + documentReceiver.PadRight(5, 'x');
+                baseFileName = baseFileName + documentReceiver.PadRight(5, 'x');
             }
-            fileName2 = fileName2 + String.Format("{0:000}", sourceFiles.Length + 1);
+            baseFileName = baseFileName + String.Format("{0:000}", sourceFiles.Length + 1);
 
             // write documents
             try
             {
                 // The abstract is written before any file is renamed, so that a failure here
                 // leaves the source files untouched.
-                System.IO.File.WriteAllText(wdFolder + Path.DirectorySeparatorChar + fileName2 + "001", writeData);
+                System.IO.File.WriteAllText(wdFolder + Path.DirectorySeparatorChar + baseFileName + "001", writeData);
             }
             catch (Exception e)
             {
@@ -564,7 +564,7 @@ namespace ENG_Builder
                 {
                     // Files are renamed in the same order as their EFC segments, so each file's
                     // suffix equals the sequence number in its segment.
-                    File.Move(sourceFiles[i], wdFolder + Path.DirectorySeparatorChar + fileName2 + String.Format("{0:000}", i + 2));
+                    File.Move(sourceFiles[i], wdFolder + Path.DirectorySeparatorChar + baseFileName + String.Format("{0:000}", i + 2));
                 }
             }
             catch (Exception e)
@@ -575,7 +575,7 @@ namespace ENG_Builder
                 {
                     // Only the abstract is removed on failure. Files renamed before the error keep
                     // their new names.
-                    File.Delete(wdFolder + Path.DirectorySeparatorChar + fileName2 + "001");
+                    File.Delete(wdFolder + Path.DirectorySeparatorChar + baseFileName + "001");
                 }
                 catch { /* be quiet */ }
                 sendEmailIfWanted(true);
