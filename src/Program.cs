@@ -493,10 +493,8 @@ namespace ENG_Builder
                 }
 
                 // The piece count includes the abstract file, so 3 source files give "000004".
-                int sourceFilesPlusOne = sourceFiles.Length + 1;
-
                 // create TOT segment
-                sResult = "TOT+" + String.Format("{0:000000}", sourceFilesPlusOne) + ":PCE'";
+                sResult = "TOT+" + String.Format("{0:000000}", sourceFiles.Length + 1) + ":PCE'";
                 resultData.Add(sResult);
 
                 // create UNT segment
@@ -583,7 +581,7 @@ namespace ENG_Builder
             }
 
             // Success leaves the exit code at 0.
-            Console.WriteLine("Everything went fine so far, renamed " + sourceFiles.Length.ToString() + " file(s) and added abstract !");
+            Console.WriteLine("Everything went fine so far, renamed " + sourceFiles.Length + " file(s) and added abstract !");
 
             sendEmailIfWanted(false);
 
